@@ -53,8 +53,12 @@ namespace KNmRrevaBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            // A new channel replaces the old one without closing it. The old channel is left to be
-            // collected.
+            // A new channel replaces the old one, which is aborted first: after a dropped session it
+            // is usually faulted, and Close on a faulted channel throws.
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
             com = new ServiceWrapper<IAppServerService>(valueA, valueB).Channel;
         }
 
@@ -160,9 +164,8 @@ namespace KNmRrevaBD
             {
 
                 salida = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref param, ref OwnerData);
-                // After a successful call the caller's Params is set to "", so values returned by
-                // the server through param never reach the caller.
-                Params = "";
+                // The values returned by the server through param reach the caller in Params.
+                Params = param;
                 return salida;
             }
             catch (System.ServiceModel.FaultException ex)
@@ -174,14 +177,14 @@ namespace KNmRrevaBD
             {
                 InicializaServer();
                 salida = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref param, ref OwnerData);
-                Params = "";
+                Params = param;
                 return salida;
             }
             catch (System.TimeoutException)
             {
                 InicializaServer();
                 salida = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref param, ref OwnerData);
-                Params = "";
+                Params = param;
                 return salida;
             }
             catch (Exception ex)

@@ -37,7 +37,7 @@ namespace KNmRrevaBD.Tests
             Assert.Equal(2, registros);
             Assert.Equal(new object[] { "COD_EMPL", "NOM_EMPL", "COD_EMPR" }, paquete[0]);
             Assert.Equal(new object[] { 2L, "Luis Pérez", "01" }, paquete[2]);
-            Assert.Equal("", parametros);
+            Assert.Equal(new object[] { "" }, parametros);
         }
 
         [Fact]
