@@ -21,8 +21,8 @@ namespace KNmRrevaBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_servidor;
+        private string g_servicio;
 
         /// <summary>
         /// Rebuilds the channel from the saved connection values and repeats the last login. A
@@ -31,7 +31,7 @@ namespace KNmRrevaBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_servicio);
             // Only a return of 1 counts as a failed login. ProgramLogin returns 0 when the channel
             // itself fails, so a network failure here does not throw, and the retry that follows
             // will fail on its own.
@@ -49,17 +49,17 @@ namespace KNmRrevaBD
         /// Also used by InicializaServer to reconnect. The values are kept so that a reconnect can
         /// rebuild the same channel without the caller.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string pStServidor, string pStServicio)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_servidor = pStServidor;
+            g_servicio = pStServicio;
             // A new channel replaces the old one, which is aborted first: after a dropped session it
             // is usually faulted, and Close on a faulted channel throws.
             if (com != null)
             {
                 ((IClientChannel)com).Abort();
             }
-            com = new ServiceWrapper<IAppServerService>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IAppServerService>(pStServidor, pStServicio).Channel;
         }
 
    

@@ -12,13 +12,13 @@ namespace KactusDiscovery
         public T Channel { get; private set; }
 
         /// <summary>
-        /// valueA is the server's host and port (for example 127.0.0.1:8523), valueB the service's
-        /// name on it (AppServer).
+        /// servidor is the server's host and port (for example 127.0.0.1:8523), servicio the
+        /// service's name on it (AppServer).
         /// </summary>
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string servidor, string servicio)
         {
             ChannelFactory<T> fabrica = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
-                new EndpointAddress("net.tcp://" + valueA + "/" + valueB));
+                new EndpointAddress("net.tcp://" + servidor + "/" + servicio));
             Channel = fabrica.CreateChannel();
         }
     }
