@@ -3,7 +3,6 @@ using System.Runtime.InteropServices;
 using KactusDiscovery;
 using KNmRrevaBD.ServiceReference;
 using System.ServiceModel;
-using System.Security.Cryptography;
 
 namespace KNmRrevaBD
 {
@@ -148,8 +147,7 @@ namespace KNmRrevaBD
                 Params = "";
             }
             object[] param;
-            // The DBNull test is always true here, because DBNull was already replaced above.
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
             {
                 param = (object[])Params;
             }
@@ -560,8 +558,7 @@ namespace KNmRrevaBD
             try
             {
                 object[] datain = (object[])pDataIN;
-                int salida = com.GenerarRMT(datain);
-                return salida;
+                return com.GenerarRMT(datain);
 
             }
             catch (System.ServiceModel.FaultException ex)
@@ -626,12 +623,6 @@ namespace KNmRrevaBD
             object[] datain;
             object[] dataout;
             int salida;
-            object[] datain2;
-            object[] dataout2;
-            int salida2;
-            object[] datain3;
-            object[] dataout3;
-            int salida3;
             try
             {
                 datain = (object[])pDataIN;
@@ -648,19 +639,19 @@ namespace KNmRrevaBD
             catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
-                datain2 = (object[])pDataIN;
-                salida2 = com.EjecutarSQL(datain2, out dataout2, out pStError);
-                pDataOUT = dataout2;
-                return salida2;
+                datain = (object[])pDataIN;
+                salida = com.EjecutarSQL(datain, out dataout, out pStError);
+                pDataOUT = dataout;
+                return salida;
 
             }
             catch (System.TimeoutException)
             {
                 InicializaServer();
-                datain3 = (object[])pDataIN;
-                salida3 = com.EjecutarSQL(datain3, out dataout3, out pStError);
-                pDataOUT = dataout3;
-                return salida3;
+                datain = (object[])pDataIN;
+                salida = com.EjecutarSQL(datain, out dataout, out pStError);
+                pDataOUT = dataout;
+                return salida;
 
             }
 
