@@ -9,7 +9,7 @@ namespace KNmRrevaBD
     [ComVisible(true), ProgId("KNmRrevaBD.KNmRreva"), ClassInterface(ClassInterfaceType.AutoDual), Guid("F17F6DCE-A142-454D-AFB5-89C045791564")]
     public class KNmRreva : IKNmRreva, Midas.IAppServer, IDisposable
     {
-        private String Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        private String MensajeInactividad = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         /// <summary>
         /// Typed as the service contract but created as a WCF client channel, so Dispose casts it
@@ -225,7 +225,7 @@ namespace KNmRrevaBD
             }
             catch (System.TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + MensajeInactividad);
 
             }
             catch (Exception ex)
@@ -251,7 +251,7 @@ namespace KNmRrevaBD
             }
             catch (System.TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -280,7 +280,7 @@ namespace KNmRrevaBD
             }
             catch (System.TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + MensajeInactividad);
 
             }
             catch (Exception ex)
@@ -311,7 +311,7 @@ namespace KNmRrevaBD
             }
             catch (System.TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + MensajeInactividad);
 
             }
             catch (Exception ex)
@@ -346,7 +346,7 @@ namespace KNmRrevaBD
             }
             catch (System.TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + MensajeInactividad);
 
             }
             catch (Exception ex)
@@ -444,12 +444,12 @@ namespace KNmRrevaBD
             }
             catch (System.ServiceModel.CommunicationException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + MensajeInactividad);
 
             }
             catch (System.TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + MensajeInactividad);
 
             }
             catch (Exception ex)
@@ -474,12 +474,12 @@ namespace KNmRrevaBD
             }
             catch (System.ServiceModel.CommunicationException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + MensajeInactividad);
 
             }
             catch (System.TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + MensajeInactividad);
 
             }
             catch (Exception ex)
@@ -503,12 +503,12 @@ namespace KNmRrevaBD
             }
             catch (System.ServiceModel.CommunicationException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + MensajeInactividad);
 
             }
             catch (System.TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + MensajeInactividad);
 
             }
             catch (Exception ex)
@@ -538,12 +538,12 @@ namespace KNmRrevaBD
             }
             catch (System.ServiceModel.CommunicationException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + MensajeInactividad);
 
             }
             catch (System.TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + MensajeInactividad);
 
             }
             catch (Exception ex)
@@ -568,12 +568,12 @@ namespace KNmRrevaBD
             }
             catch (System.ServiceModel.CommunicationException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + MensajeInactividad);
 
             }
             catch (System.TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + MensajeInactividad);
 
             }
             catch (Exception ex)
@@ -598,12 +598,12 @@ namespace KNmRrevaBD
             }
             catch (System.ServiceModel.CommunicationException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + MensajeInactividad);
 
             }
             catch (System.TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + MensajeInactividad);
 
             }
             catch (Exception ex)
